@@ -1,0 +1,759 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+
+namespace REX.Common.Parameters
+{
+    using REXSystem = REXVersionControl;
+
+    #region REXParametersControl2
+
+    /// <summary>Control class for parameters operations.</summary>
+    public class REXParametersControl2<TApplication, TElement> : REXParametersControl<TApplication, TElement>
+    {
+        private Stream? InternalStream;
+        private bool RemoveCompatible;
+
+        #region //OnCheck
+
+        /// <summary>Override if you need to check header data.</summary>
+        public virtual bool OnCheckExtensionModuleData(ref string[] Strings, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            return true;
+        }
+
+        #endregion //OnCheck
+
+        #region //OnSerialization
+
+        /// <summary>Override if you need to load your parameters from string[].</summary>
+        public virtual bool OnLoadFromString(ref string[] Strings, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            return true;
+        }
+
+        /// <summary>Override if you need to save your parameters to string[].</summary>
+        public virtual bool OnSaveToString(ref string[] Strings, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            return true;
+        }
+
+        #endregion //OnSerialization
+
+        #region //Context
+
+        public virtual bool OnSaveContext(TElement element, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            return true;
+        }
+
+        /// <summary>Override if you need to load your parameters from specific host element.</summary>
+        public virtual bool OnLoadContext(TElement element, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            return true;
+        }
+
+        #endregion //Context
+
+        #region //Internal
+
+        public virtual bool OnInternalLoadFromString(ref string[] Strings, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            if (InternalStream != null)
+            {
+                BinaryReader TempReader = REXSerialization.CreateBinaryReader(ref Strings);
+                if (TempReader != null)
+                {
+                    byte[] ByteArray = TempReader.ReadBytes((int)TempReader.BaseStream.Length);
+                    InternalStream.Write(ByteArray, 0, ByteArray.Length);
+                    return true;
+                }
+            }
+            return OnLoadFromString(ref Strings, OperationType, DataModeSet);
+        }
+
+        public virtual bool OnInternalSaveToString(ref string[] Strings, REXSystem.DataOperationType OperationType, REXExtensionData.DataMode DataModeSet)
+        {
+            if (InternalStream != null)
+            {
+                BinaryWriter TempWriter = new BinaryWriter(InternalStream);
+                return REXSerialization.SaveToString(ref Strings, TempWriter);
+            }
+            return OnSaveToString(ref Strings, OperationType, DataModeSet);
+        }
+
+        #endregion //Internal
+
+        #region //Core
+
+        #region //Project
+
+        /// <summary>Save parameters to the host project.</summary>
+        public virtual bool SaveToProject(REXSystem.DataOperationType OperationType)
+        {
+            if (!Valid())
+            {
+                return false;
+            }
+            return SaveToElement(GetProjectElement(), OperationType, REXExtensionData.DataMode.ModeProject);
+        }
+
+        /// <summary>Load parameters from the host project.</summary>
+        public virtual bool LoadFromProject(REXSystem.DataOperationType OperationType)
+        {
+            if (!Valid())
+            {
+                return false;
+            }
+            return LoadFromElement(GetProjectElement(), OperationType, REXExtensionData.DataMode.ModeProject);
+        }
+
+        public virtual bool RemoveFromProject(REXSystem.DataOperationType OperationType)
+        {
+            if (!Valid())
+            {
+                return false;
+            }
+            return RemoveFromElement(GetProjectElement());
+        }
+
+        #endregion //Project
+
+        #region //Host
+
+        public virtual bool RemoveFromHost(TElement element, string name)
+        {
+            string SavedName = InternalExtensionName;
+            InternalExtensionName = name;
+            bool Success = RemoveFromElement(element);
+            InternalExtensionName = SavedName;
+            return Success;
+        }
+
+        public virtual object? LoadFromHost(TElement element, string name)
+        {
+            using (MemoryStream Buffer = new MemoryStream())
+            {
+                if (LoadFromHost(element, name, Buffer))
+                {
+                    BinaryFormatter Formatter = new BinaryFormatter();
+                    Buffer.Seek(0, SeekOrigin.Begin);
+                    return Formatter.Deserialize(Buffer);
+                }
+            }
+            return null;
+        }
+
+        public virtual bool SaveToHost(TElement element, string name, object? obj)
+        {
+            if (obj == null)
+            {
+                return false;
+            }
+            using (MemoryStream Buffer = new MemoryStream())
+            {
+                BinaryFormatter Formatter = new BinaryFormatter();
+                Formatter.Serialize(Buffer, obj);
+                Buffer.Seek(0, SeekOrigin.Begin);
+                return SaveToHost(element, name, Buffer);
+            }
+        }
+
+        public virtual bool SaveToHost(TElement Element, string Name, Stream Data)
+        {
+            InternalStream = Data;
+            string SavedName = InternalExtensionName;
+            InternalExtensionName = Name;
+            bool Success = SaveToElement(Element, REXSystem.DataOperationType.All, REXExtensionData.DataMode.ModeObject);
+            InternalExtensionName = SavedName;
+            InternalStream = null;
+            return Success;
+        }
+
+        public override bool SaveToHost(TElement Element, REXSystem.DataOperationType OperationType)
+        {
+            return SaveToHost(Element, OperationType, true);
+        }
+
+        public override bool SaveToHost(TElement Element, REXSystem.DataOperationType OperationType, bool SaveData)
+        {
+            if (Element == null)
+            {
+                return false;
+            }
+            if (!ValidParameter(Element, REXParameter.ParameterType.Extensions))
+            {
+                return base.SaveToHost(Element, OperationType, SaveData);
+            }
+            UseParameters(true);
+            if (GetValue(Element, REXParameter.ParameterType.Extension) == ExtensionName)
+            {
+                string Empty = "";
+                SetValue(Element, REXParameter.ParameterType.Extension, ref Empty);
+            }
+            UseParameters();
+            bool Success = true;
+            Success &= SaveToElement(Element, OperationType, REXExtensionData.DataMode.ModeObject, SaveData);
+            if (Success && RemoveCompatible)
+            {
+                UseParameters(true);
+                RemoveFromElement(Element);
+                UseParameters();
+            }
+            return Success;
+        }
+
+        public virtual bool LoadFromHost(TElement Element, string Name, Stream Data)
+        {
+            InternalStream = Data;
+            string SavedName = InternalExtensionName;
+            InternalExtensionName = Name;
+            bool Success = LoadFromElement(Element, REXSystem.DataOperationType.All, REXExtensionData.DataMode.ModeObject);
+            InternalExtensionName = SavedName;
+            InternalStream = null;
+            return Success;
+        }
+
+        public override bool LoadFromHost(TElement Element, REXSystem.DataOperationType OperationType)
+        {
+            return LoadFromHost(Element, OperationType, false);
+        }
+
+        public override bool LoadFromHost(TElement Element, REXSystem.DataOperationType OperationType, bool Header)
+        {
+            RemoveCompatible = false;
+            if (Element == null)
+            {
+                return false;
+            }
+            if (!ValidParameter(Element, REXParameter.ParameterType.Extensions))
+            {
+                return base.LoadFromHost(Element, OperationType, Header);
+            }
+            UseParameters(true);
+            if (GetValue(Element, REXParameter.ParameterType.Extension) == ExtensionName)
+            {
+                bool Success = base.LoadFromHost(Element, REXSystem.DataOperationType.Data, Header);
+                UseParameters();
+                return Success;
+            }
+            UseParameters();
+            bool Success1 = LoadFromElement(Element, OperationType, REXExtensionData.DataMode.ModeObject, Header);
+            if (!Success1)
+            {
+                try
+                {
+                    UseParameters(true);
+                    Success1 = LoadFromElement(Element, OperationType, REXExtensionData.DataMode.ModeObject, Header);
+                    if (Success1)
+                    {
+                        RemoveCompatible = true;
+                    }
+                }
+                catch (Exception e)
+                {
+                    UseParameters();
+                    throw e;
+                }
+                UseParameters();
+            }
+            return Success1;
+        }
+
+        public virtual bool RemoveFromHost(TElement Element)
+        {
+            if (Element == null)
+            {
+                return false;
+            }
+            if (!ValidParameter(Element, REXParameter.ParameterType.Extensions))
+            {
+                return false;
+            }
+            bool Success = true;
+            UseParameters(true);
+            if (GetValue(Element, REXParameter.ParameterType.Extension) == ExtensionName)
+            {
+                string Empty = "";
+                SetValue(Element, REXParameter.ParameterType.Extension, ref Empty);
+                SetValue(Element, REXParameter.ParameterType.Id, ref Empty);
+                for (int i = 0; i < 5; i++)
+                {
+                    SetValueData(Element, ref Empty, i);
+                }
+            }
+            else
+            {
+                UseParameters();
+                Success = RemoveFromElement(Element);
+                if (!Success)
+                {
+                    UseParameters(true);
+                    Success = RemoveFromElement(Element);
+                }
+            }
+            UseParameters();
+            return Success;
+        }
+
+        public override bool SetHostId(TElement HostElement, TElement Element)
+        {
+            if (HostElement == null || Element == null)
+            {
+                return false;
+            }
+            if (GetValue(Element, REXParameter.ParameterType.Extension) == ExtensionName)
+            {
+                return base.SetHostId(HostElement, Element);
+            }
+            if (!ValidParameter(Element, REXParameter.ParameterType.Extensions))
+            {
+                return base.SetHostId(Element, HostElement);
+            }
+            List<REXExtensionModule> TempModules = GetExtensions(Element);
+            REXExtensionModule? Module = null;
+            for (int i = 0; i < TempModules.Count; i++)
+            {
+                if (TempModules[i].Name == ExtensionName)
+                {
+                    Module = TempModules[i];
+                    break;
+                }
+            }
+            if (Module == null)
+            {
+                Module = new REXExtensionModule();
+                Module.Name = ExtensionName;
+                Module.Size = -1;
+                Module.Start = -1;
+                TempModules.Add(Module);
+            }
+            Module.Id = GetElementId(HostElement);
+            return SetExtensions(Element, ref TempModules);
+        }
+
+        public override long GetHostId(TElement Element)
+        {
+            if (Element == null)
+            {
+                return -1;
+            }
+            REXExtensionModule? Module;
+            if (!ValidParameter(Element, REXParameter.ParameterType.Extensions))
+            {
+                long Id = base.GetHostId(Element);
+                if (Id != -1)
+                {
+                    return Id;
+                }
+            }
+            Module = GetExtensionModule(Element, ExtensionName);
+            if (Module != null)
+            {
+                return Module.Id;
+            }
+            return -1;
+        }
+
+        public override REXParameter.ParameterState State(TElement Element)
+        {
+            UseParameters();
+            REXParameter.ParameterState State = base.State(Element);
+            if (State == REXParameter.ParameterState.ParameterError)
+            {
+                UseParameters(true);
+                State = base.State(Element);
+                UseParameters();
+            }
+            return State;
+        }
+
+        #endregion //Host
+
+        #region //Buffer
+
+        private void GetBuffer(TElement Element, ref List<char> Buffer)
+        {
+            Buffer = new List<char>();
+            for (int i = 0; i < 10; i++)
+            {
+                string? Value = GetValueBuffer(Element, i);
+                if ((Value == null) || (Value == ""))
+                {
+                    break;
+                }
+                List<char> TempBuffer = new List<char>(Value);
+                Buffer.AddRange(TempBuffer);
+            }
+        }
+
+        private bool SetBuffer(TElement Element, ref List<char> Buffer)
+        {
+            bool Success = true;
+            var TempBuffer = Buffer.ToArray();
+            List<string> TempStrings = new List<string>();
+            if (TempBuffer.Length > Int32.MaxValue - 1)
+            {
+                int i = 0;
+                for (; i + Int32.MaxValue - 1 < TempBuffer.Length; i += Int32.MaxValue - 1)
+                {
+                    TempStrings.Add(new String(TempBuffer, i, Int32.MaxValue - 1));
+                }
+                if (i < TempBuffer.Length)
+                {
+                    TempStrings.Add(new String(TempBuffer, i, TempBuffer.Length - i));
+                }
+            }
+            else
+            {
+                TempStrings.Add(new String(TempBuffer));
+            }
+            if (TempStrings.Count > 0 && TempStrings.Count < 10)
+            {
+                string TempString = "";
+                for (int i = 0; i < 10; i++)
+                {
+                    TempString = "";
+                    if (i < TempStrings.Count)
+                    {
+                        TempString = TempStrings[i];
+                    }
+                    SetValueBuffer(Element, ref TempString, i);
+                    if (GetValueBuffer(Element, i) != TempString)
+                    {
+                        Success = false;
+                        break;
+                    }
+                }
+            }
+            return Success;
+        }
+
+        private bool SaveToBuffer(ref List<char> Buffer, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet)
+        {
+            string[] TempStrings = new string[1];
+            if (OnInternalSaveToString(ref TempStrings, Operation, DataModeSet))
+            {
+                if (TempStrings.Length != 0 && TempStrings.Length < 5)
+                {
+                    string TempString = "";
+                    for (int i = 0; i < 5; i++)
+                    {
+                        TempString = "";
+                        if (i < TempStrings.Length)
+                        {
+                            TempString = TempStrings[i];
+                        }
+                        if (TempString == "")
+                        {
+                            break;
+                        }
+                        List<char> TempBuffer = new List<char>(TempString);
+                        Buffer.AddRange(TempBuffer);
+                    }
+                }
+            }
+            return true;
+        }
+
+        private bool LoadFromBuffer(ref List<char> Buffer, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet) {
+            return LoadFromBuffer(ref Buffer, Operation, DataModeSet, false);
+        }
+
+        private bool LoadFromBuffer(ref List<char> Buffer, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet, bool Header)
+        {
+            var TempBuffer = Buffer.ToArray();
+            List<string> TempStrings = new List<string>();
+            if (TempBuffer.Length > Int32.MaxValue - 1)
+            {
+                int i = 0;
+                for (; i + Int32.MaxValue - 1 < TempBuffer.Length; i += Int32.MaxValue - 1)
+                {
+                    TempStrings.Add(new String(TempBuffer, i, Int32.MaxValue - 1));
+                }
+                if (i < TempBuffer.Length)
+                {
+                    TempStrings.Add(new String(TempBuffer, i, TempBuffer.Length - i));
+                }
+            }
+            else
+            {
+                TempStrings.Add(new String(TempBuffer));
+            }
+            string[] Strings = TempStrings.ToArray();
+            if (Header)
+            {
+                return OnCheckExtensionModuleData(ref Strings, Operation, DataModeSet);
+            }
+            return OnInternalLoadFromString(ref Strings, Operation, DataModeSet);
+        }
+
+        #endregion //Buffer
+
+        #region //Element
+
+        /// <summary>Will remove your parameters from provided host element.</summary>
+        protected bool RemoveFromElement(TElement Element)
+        {
+            if (Element == null)
+            {
+                return false;
+            }
+            List<REXExtensionModule> TempModules = GetExtensions(Element);
+            REXExtensionModule? Module = null;
+            for (int i = 0; i < TempModules.Count; i++)
+            {
+                if (TempModules[i].Name == ExtensionName)
+                {
+                    Module = TempModules[i];
+                    break;
+                }
+            }
+            if (Module == null)
+            {
+                return false;
+            }
+            List<char>? Buffer = null;
+            GetBuffer(Element, ref Buffer);
+            if (Buffer == null)
+            {
+                return false;
+            }
+            if (Module.Start != -1)
+            {
+                Buffer.RemoveRange(Module.Start, Module.Size);
+                for (int i = 0; i < TempModules.Count; i++)
+                {
+                    if (!Module.Equals(TempModules[i]))
+                    {
+                        if (TempModules[i].Start > Module.Start)
+                        {
+                            TempModules[i].Start -= Module.Size;
+                        }
+                    }
+                }
+                Module.Start = -1;
+                Module.Size = -1;
+            }
+            TempModules.Remove(Module);
+            if (!SetBuffer(Element, ref Buffer))
+            {
+                return false;
+            }
+            string Id = GetElementId(Element)!.ToString();
+            SetValue(Element, REXParameter.ParameterType.Id, ref Id);
+            return SetExtensions(Element, ref TempModules);
+        }
+
+        /// <summary>Will save your parameters to provided host element.</summary>
+        protected bool SaveToElement(TElement Element, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet)
+        {
+            return SaveToElement(Element, Operation, DataModeSet, true);
+        }
+
+        protected bool SaveToElement(TElement Element, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet, bool SaveData)
+        {
+            if (Element == null)
+            {
+                return false;
+            }
+            List<REXExtensionModule> TempModules = GetExtensions(Element);
+            REXExtensionModule? Module = null;
+            for (int i = 0; i < TempModules.Count; i++)
+            {
+                if (TempModules[i].Name == ExtensionName)
+                {
+                    Module = TempModules[i];
+                    break;
+                }
+            }
+            if (Module == null)
+            {
+                Module = new REXExtensionModule();
+                Module.Name = ExtensionName;
+                Module.Size = -1;
+                Module.Start = -1;
+                TempModules.Add(Module);
+            }
+            if (SaveData) {
+                List<char>? Buffer = null;
+                GetBuffer(Element, ref Buffer);
+                if (Buffer == null) {
+                    return false;
+                }
+                if (Module.Start != -1) {
+                    Buffer.RemoveRange(Module.Start, Module.Size);
+                    for (int i = 0; i < TempModules.Count; i++)
+                    {
+                        if (!Module.Equals(TempModules[i]))
+                        {
+                            if (TempModules[i].Start > Module.Start)
+                            {
+                                TempModules[i].Start -= Module.Size;
+                            }
+                        }
+                    }
+                    Module.Start = -1;
+                    Module.Size = -1;
+                }
+                if (Module.Start == -1)
+                {
+                    Module.Start = Buffer.Count;
+                }
+                if (!SaveToBuffer(ref Buffer, Operation, DataModeSet))
+                {
+                    return false;
+                }
+                if (Module.Size == -1)
+                {
+                    Module.Size = Buffer.Count - Module.Start;
+                }
+                if (!SetBuffer(Element, ref Buffer))
+                {
+                    return false;
+                }
+            }
+            string Id = GetElementId(Element)!.ToString();
+            SetValue(Element, REXParameter.ParameterType.Id, ref Id);
+            string Data = REXConst.ENG_DedicatedVersionName + "." + 5.ToString();
+            SetValue(Element, REXParameter.ParameterType.Parameters, ref Data);
+            var Success = SetExtensions(Element, ref TempModules);
+            if (Success == true && SaveData == true)
+            {
+                Success &= OnSaveContext(Element, Operation, DataModeSet);
+            }
+            return Success;
+        }
+        
+        /// <summary>Will load your parameters from provided host element.</summary>
+        protected bool LoadFromElement(TElement Element, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet)
+        {
+            return LoadFromElement(Element, Operation, DataModeSet, false);
+        }
+
+        protected bool LoadFromElement(TElement Element, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet, bool Header)
+        {
+            if (Element == null)
+            {
+                return false;
+            }
+            REXParameter.ParameterState State = base.State(Element);
+            if ((State != REXParameter.ParameterState.Ok) && (State != REXParameter.ParameterState.Copied))
+            {
+                return false;
+            }
+            REXExtensionModule? Module = GetExtensionModule(Element, ExtensionName);
+            if (Module == null)
+            {
+                return true;
+            }
+            var Parameters = GetValue(Element, REXParameter.ParameterType.Parameters);
+            if (Parameters != null && Parameters != "") {
+                string[] paramss = Parameters.Split('.');
+                if (paramss != null && paramss.Length > 1) {
+                    Int32.TryParse(paramss[1], out VersionLoaded);
+                }
+            }
+            List<char>? Buffer = null;
+            GetBuffer(Element, ref Buffer);
+            if (Buffer == null)
+            {
+                return false;
+            }
+            List<char>? TempBuffer = null;
+            if (Module.Start != -1)
+            {
+                TempBuffer = Buffer.GetRange(Module.Start, Module.Size);
+            }
+            if (TempBuffer == null)
+            {
+                return false;
+            }
+            var Success = LoadFromBuffer(ref TempBuffer, Operation, DataModeSet, Header);
+            if (Success == true)
+            {
+                Success &= OnLoadContext(Element, Operation, DataModeSet);
+            }
+            return Success;
+        }
+
+        #endregion //Element
+
+        #endregion //Core
+    }
+    #endregion //REXParametersControl2
+
+    #region REXExtensionModule
+
+    /// <summary>Class that represents a module extension.</summary>
+    public class REXExtensionModule
+    {
+        public string? Name;
+        public int Size;
+        public int Start;
+        public long Id;
+
+        public const string TAG_MODULE = "<module>";
+        public const string TAG_DATA = "<data>";
+
+        protected REXExtensionModule? GetExtensionModule(string Extensions, string Name)
+        {
+            List<REXExtensionModule> TempModules = GetExtensions(Extensions);
+            for (int i = 0; i < TempModules.Count; i++)
+            {
+                if (TempModules[i].Name == Name)
+                {
+                    return TempModules[i];
+                }
+            }
+            return null;
+        }
+
+        public static List<REXExtensionModule> GetExtensions(string? Extensions)
+        {
+            List<REXExtensionModule> TempModules = new List<REXExtensionModule>();
+            if (Extensions != null && Extensions != "")
+            {
+                string[] Modules = Extensions.Split(new string[] { TAG_MODULE }, StringSplitOptions.None);
+                foreach (var TempString in Modules)
+                {
+                    REXExtensionModule TempModule = new REXExtensionModule();
+                    string[] TempData = TempString.Split(new string[] { TAG_DATA }, StringSplitOptions.None);
+                    TempModule.Name = TempData[0];
+                    TempModule.Start = Convert.ToInt32(TempData[1]);
+                    TempModule.Size = Convert.ToInt32(TempData[2]);
+                    TempModule.Id = Convert.ToInt32(TempData[3]);
+                    TempModules.Add(TempModule);
+                }
+            }
+            return TempModules;
+        }
+
+        public static string BuildExtensions(ref List<REXExtensionModule> Extensions)
+        {
+            string Value = "";
+            foreach (var Temp in Extensions)
+            {
+                Value += Temp.Name + REXExtensionModule.TAG_DATA;
+                Value += Temp.Start.ToString() + REXExtensionModule.TAG_DATA;
+                Value += Temp.Size.ToString() + REXExtensionModule.TAG_DATA;
+                Value += Temp.Id.ToString();
+                if (!Temp.Equals(Extensions[Extensions.Count - 1]))
+                {
+                    Value += REXExtensionModule.TAG_MODULE;
+                }
+            }
+            return Value;
+        }
+
+        public REXExtensionModule()
+        {
+            Size = -1;
+            Start = -1;
+            Id = -1;
+        }
+    }
+    #endregion //REXExtensionModule
+}

@@ -1,0 +1,4 @@
+namespace REX.Common.Parameters
+{
+    public delegate string DelegateGetExtensionName(REXExtensionNameContext nameContext);
+}

@@ -1,0 +1,10 @@
+using Autodesk.REX.Framework;
+
+namespace REX.Common
+{
+    public class REXSystem
+    {
+        public enum DataOperationType { Data, Results, All};
+
+    }
+}
