@@ -7,7 +7,7 @@ namespace REX.Common
         public const int MaxData = 5;
         public const int MaxBuffer = 10;
 
-        public enum ParameterState { Missing, Ok, Copied, Other }
+        public enum ParameterState { Missing, Ok, Copied, Other, ParameterError }
 
         public Guid Id;
         public String Name;

@@ -8,6 +8,227 @@ namespace REX.Common.Parameters
 {
     using REXSystem = REXVersionControl;
 
+    #region REXParametersControl
+
+    /// <summary>Base of the parameters control: the parameters' definitions, their values on a host element and the
+    /// previous storage, one extension an element, in Extension, Data..Data4, Id and Parameters.</summary>
+    public class REXParametersControl<TApplication, TElement> : REXSerializationHelper
+    {
+        /// <summary>Format of the previous storage's Parameters value; the Extensions buffer is format 5.</summary>
+        private const int PreviousFormat = 4;
+
+        protected TApplication AppRef;
+        protected DelegateGetExtensionName GetExtensionName;
+        protected string? InternalExtensionName;
+        protected int VersionLoaded;
+
+        private readonly Dictionary<REXParameter.ParameterType, REXParameter> CurrentParameters = new Dictionary<REXParameter.ParameterType, REXParameter>();
+        private readonly Dictionary<REXParameter.ParameterType, REXParameter> CompatibleParameters = new Dictionary<REXParameter.ParameterType, REXParameter>();
+        private Dictionary<REXParameter.ParameterType, REXParameter> ActiveParameters;
+
+        public REXParametersControl()
+        {
+            foreach (REXParameter.ParameterType Type in Enum.GetValues(typeof(REXParameter.ParameterType)))
+            {
+                CurrentParameters[Type] = new REXParameter(Type);
+                CompatibleParameters[Type] = new REXParameter(Type);
+                CompatibleParameters[Type].Name = "REX" + Type;
+            }
+            ActiveParameters = CurrentParameters;
+        }
+
+        public string ExtensionName
+        {
+            get { return InternalExtensionName ?? GetExtensionName?.Invoke(REXExtensionNameContext.DataSerialization) ?? ""; }
+        }
+
+        /// <summary>Whether that application has somewhere to keep parameters.</summary>
+        public virtual bool Exists(TApplication App)
+        {
+            TApplication Saved = AppRef;
+            AppRef = App;
+            bool Exists = Valid();
+            AppRef = Saved;
+            return Exists;
+        }
+
+        /// <summary>Makes the current parameters active.</summary>
+        public void UseParameters()
+        {
+            UseParameters(false);
+        }
+
+        /// <summary>Makes the compatible parameters of the previous storage active, or the current ones.</summary>
+        public void UseParameters(bool Compatible)
+        {
+            ActiveParameters = Compatible ? CompatibleParameters : CurrentParameters;
+        }
+
+        public REXParameter FindParameter(REXParameter.ParameterType Type)
+        {
+            return ActiveParameters[Type];
+        }
+
+        #region //Host
+
+        public virtual bool Setup(TApplication App, DelegateGetExtensionName GetExtensionName)
+        {
+            AppRef = App;
+            this.GetExtensionName = GetExtensionName;
+            UseParameters();
+            return App != null;
+        }
+
+        public virtual bool Valid() { return AppRef != null; }
+        public virtual bool ValidParameter(TElement Element, REXParameter.ParameterType ParameterType) { return Valid(); }
+        public virtual TElement GetProjectElement() { return default!; }
+        public virtual TElement GetElement(long Id) { return default!; }
+        public virtual long GetElementId(TElement Element) { return -1; }
+        public virtual bool Multiselection() { return Multiselection(true); }
+        public virtual bool Multiselection(bool HostsOnly) { return false; }
+        public virtual bool NoSelection() { return true; }
+        public virtual string GetExtensionIdFromSelection() { return ""; }
+        public virtual string GetExtensionIdFromSelection(ref TElement HostElementRet) { return ""; }
+        public virtual string GetExtensionIdFromElement(TElement Element, ref TElement HostElementRet) { return GetExtensionIdFromElement(Element, ref HostElementRet, true); }
+        public virtual string GetExtensionIdFromElement(TElement Element, ref TElement HostElementRet, bool RecognizeHost) { return ""; }
+        public virtual List<string> GetExtensionsListIdFromSelection(ref List<TElement> HostElementsRet) { return new List<string>(); }
+        public virtual List<string> GetExtensionsIdFromElement(TElement Element, ref List<TElement> HostElementsRet) { return GetExtensionsIdFromElement(Element, ref HostElementsRet, true); }
+        public virtual List<string> GetExtensionsIdFromElement(TElement Element, ref List<TElement> HostElementsRet, bool RecognizeHost) { return new List<string>(); }
+        public virtual string GetValue(TElement Element, REXParameter.ParameterType Type) { return ""; }
+        public virtual bool SetValue(TElement Element, REXParameter.ParameterType Type, ref string Value) { return false; }
+
+        public virtual string[]? GetExtensionsIdFromSelection()
+        {
+            TElement HostElement = default!;
+            return GetExtensionsIdFromSelection(ref HostElement);
+        }
+
+        /// <summary>The extensions whose data the selected elements carry, the first one's host in the ref; null when none.</summary>
+        public string[]? GetExtensionsIdFromSelection(ref TElement HostElementRet)
+        {
+            List<TElement> HostElements = new List<TElement>();
+            List<string> Extensions = GetExtensionsListIdFromSelection(ref HostElements);
+            if (Extensions == null || Extensions.Count == 0) return null;
+            HostElementRet = HostElements[0];
+            return Extensions.ToArray();
+        }
+
+        #endregion //Host
+
+        #region //Values
+
+        public string GetValueData(TElement Element, int Index)
+        {
+            return GetValue(Element, REXParameter.ParameterType.Data + Index);
+        }
+
+        public bool SetValueData(TElement Element, ref string Value, int Index)
+        {
+            return SetValue(Element, REXParameter.ParameterType.Data + Index, ref Value);
+        }
+
+        public string GetValueBuffer(TElement Element, int Index)
+        {
+            return GetValue(Element, REXParameter.ParameterType.Buffer + Index);
+        }
+
+        public bool SetValueBuffer(TElement Element, ref string Value, int Index)
+        {
+            return SetValue(Element, REXParameter.ParameterType.Buffer + Index, ref Value);
+        }
+
+        public List<REXExtensionModule> GetExtensions(TElement Element)
+        {
+            return REXExtensionModule.GetExtensions(GetValue(Element, REXParameter.ParameterType.Extensions));
+        }
+
+        public bool SetExtensions(TElement Element, ref List<REXExtensionModule> Modules)
+        {
+            string Value = REXExtensionModule.BuildExtensions(ref Modules);
+            return SetValue(Element, REXParameter.ParameterType.Extensions, ref Value);
+        }
+
+        public REXExtensionModule? GetExtensionModule(TElement Element, string Name)
+        {
+            return GetExtensions(Element).Find(Module => Module.Name == Name);
+        }
+
+        public virtual REXParameter.ParameterState State(TElement Element)
+        {
+            return State(Element, false);
+        }
+
+        /// <summary>The state of the element's parameters; with AnyExtension, the data of any extension will do.</summary>
+        public REXParameter.ParameterState State(TElement Element, bool AnyExtension)
+        {
+            if (!ValidParameter(Element, REXParameter.ParameterType.Extensions)) return REXParameter.ParameterState.ParameterError;
+            string Extension = GetValue(Element, REXParameter.ParameterType.Extension);
+            if (String.IsNullOrEmpty(Extension) && String.IsNullOrEmpty(GetValue(Element, REXParameter.ParameterType.Extensions))) return REXParameter.ParameterState.Missing;
+            if (!AnyExtension && Extension != ExtensionName && GetExtensionModule(Element, ExtensionName) == null) return REXParameter.ParameterState.Other;
+            if (GetValue(Element, REXParameter.ParameterType.Id) != GetElementId(Element).ToString()) return REXParameter.ParameterState.Copied;
+            return REXParameter.ParameterState.Ok;
+        }
+
+        #endregion //Values
+
+        #region //Previous storage
+
+        public virtual bool SaveToHost(TElement Element, REXSystem.DataOperationType OperationType)
+        {
+            return SaveToHost(Element, OperationType, true);
+        }
+
+        public virtual bool SaveToHost(TElement Element, REXSystem.DataOperationType OperationType, bool SaveData)
+        {
+            string[] Strings = new string[0];
+            if (SaveData && !SaveToString(ref Strings, OperationType)) return false;
+            string Value = ExtensionName;
+            bool Success = SetValue(Element, REXParameter.ParameterType.Extension, ref Value);
+            for (int i = 0; SaveData && i < REXParameter.MaxData; i++)
+            {
+                Value = i < Strings.Length ? Strings[i] : "";
+                Success &= SetValueData(Element, ref Value, i);
+            }
+            Value = GetElementId(Element).ToString();
+            Success &= SetValue(Element, REXParameter.ParameterType.Id, ref Value);
+            Value = REXSystem.ENG_DedicatedVersionName + "." + PreviousFormat;
+            return Success && SetValue(Element, REXParameter.ParameterType.Parameters, ref Value);
+        }
+
+        public virtual bool LoadFromHost(TElement Element, REXSystem.DataOperationType OperationType)
+        {
+            return LoadFromHost(Element, OperationType, false);
+        }
+
+        /// <summary>With Header, only checks that the extension's data is there.</summary>
+        public virtual bool LoadFromHost(TElement Element, REXSystem.DataOperationType OperationType, bool Header)
+        {
+            if (GetValue(Element, REXParameter.ParameterType.Extension) != ExtensionName) return false;
+            if (Header) return true;
+            string[] Format = GetValue(Element, REXParameter.ParameterType.Parameters).Split('.');
+            if (Format.Length > 1) Int32.TryParse(Format[1], out VersionLoaded);
+            List<string> Strings = new List<string>();
+            for (int i = 0; i < REXParameter.MaxData && GetValueData(Element, i) != ""; i++) Strings.Add(GetValueData(Element, i));
+            string[] Data = Strings.ToArray();
+            return LoadFromString(ref Data, OperationType);
+        }
+
+        public virtual bool SetHostId(TElement HostElement, TElement Element)
+        {
+            string Id = GetElementId(HostElement).ToString();
+            return SetValue(Element, REXParameter.ParameterType.Id, ref Id);
+        }
+
+        /// <summary>The host's id, -1 when none.</summary>
+        public virtual long GetHostId(TElement Element)
+        {
+            return Int64.TryParse(GetValue(Element, REXParameter.ParameterType.Id), out long Id) ? Id : -1;
+        }
+
+        #endregion //Previous storage
+    }
+    #endregion //REXParametersControl
+
     #region REXParametersControl2
 
     /// <summary>Control class for parameters operations.</summary>
@@ -433,7 +654,7 @@ namespace REX.Common.Parameters
 
         private bool SaveToBuffer(ref List<char> Buffer, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet)
         {
-            string[] TempStrings = new string[1];
+            string[] TempStrings = new string[0];
             if (OnInternalSaveToString(ref TempStrings, Operation, DataModeSet))
             {
                 if (TempStrings.Length != 0 && TempStrings.Length < 5)
@@ -617,7 +838,7 @@ namespace REX.Common.Parameters
             }
             string Id = GetElementId(Element)!.ToString();
             SetValue(Element, REXParameter.ParameterType.Id, ref Id);
-            string Data = REXConst.ENG_DedicatedVersionName + "." + 5.ToString();
+            string Data = REXSystem.ENG_DedicatedVersionName + "." + 5.ToString();
             SetValue(Element, REXParameter.ParameterType.Parameters, ref Data);
             var Success = SetExtensions(Element, ref TempModules);
             if (Success == true && SaveData == true)
