@@ -208,7 +208,12 @@ namespace REX.Common.Parameters
             string[] Format = GetValue(Element, REXParameter.ParameterType.Parameters).Split('.');
             if (Format.Length > 1) Int32.TryParse(Format[1], out VersionLoaded);
             List<string> Strings = new List<string>();
-            for (int i = 0; i < REXParameter.MaxData && GetValueData(Element, i) != ""; i++) Strings.Add(GetValueData(Element, i));
+            for (int i = 0; i < REXParameter.MaxData; i++)
+            {
+                string Value = GetValueData(Element, i);
+                if (Value == "") break;
+                Strings.Add(Value);
+            }
             string[] Data = Strings.ToArray();
             return LoadFromString(ref Data, OperationType);
         }
