@@ -15,10 +15,11 @@ namespace REX.Tests
     public class Extension : REXParameters
     {
         public string Data = "";
+        public bool SaveFails;
 
         public Extension(RobotApplication Robot, string Name) { Setup(Robot, Context => Name); }
 
-        public override bool OnSave(ref BinaryWriter Writer, Op Operation, REXExtensionData.DataMode Mode) { Writer.Write(Data); return true; }
+        public override bool OnSave(ref BinaryWriter Writer, Op Operation, REXExtensionData.DataMode Mode) { Writer.Write(Data); return !SaveFails; }
         public override bool OnLoad(ref BinaryReader Reader, Op Operation, REXExtensionData.DataMode Mode) { Data = Reader.ReadString(); return true; }
         public override bool OnSaveToString(ref string[] Strings, Op Operation, REXExtensionData.DataMode Mode) { return SaveToStringEx(ref Strings, Operation, Mode); }
         public override bool OnLoadFromString(ref string[] Strings, Op Operation, REXExtensionData.DataMode Mode) { return LoadFromStringEx(ref Strings, Operation, Mode); }
@@ -44,6 +45,14 @@ namespace REX.Tests
         }
     }
 
+    /// <summary>The same extension in a Robot whose objects have no Extensions parameter.</summary>
+    public class PreviousExtension : Extension
+    {
+        public PreviousExtension(RobotApplication Robot, string Name) : base(Robot, Name) { }
+
+        public override bool ValidParameter(long Element, REXParameter.ParameterType Type) { return false; }
+    }
+
     public class ParametersTests
     {
         readonly RobotApplication Robot = new RobotApplication();
@@ -63,6 +72,16 @@ namespace REX.Tests
             Assert.Equal("beta", B.Load(1));
             Assert.Equal("alpha, saved again longer", A.Load(1));
             Assert.Null(new Extension(Robot, "C").Load(1));
+        }
+
+        [Fact]
+        public void FailedSaveKeepsTheDataSavedBefore()
+        {
+            Extension A = new Extension(Robot, "A");
+            A.Save(1, "kept");
+            A.SaveFails = true;
+            Assert.False(A.Save(1, "lost"));
+            Assert.Equal("kept", A.Load(1));
         }
 
         [Fact]
@@ -101,6 +120,11 @@ namespace REX.Tests
             Assert.True(A.SetHostId(1, 2));
             Assert.Equal(1, A.GetHostId(2));
             Assert.Equal(-1, new Extension(Robot, "B").GetHostId(2));
+            Assert.True(A.SetHostId(5000000000, 2));
+            Assert.Equal(5000000000, A.GetHostId(2));
+            PreviousExtension P = new PreviousExtension(Robot, "P");
+            Assert.True(P.SetHostId(1, 3));
+            Assert.Equal(1, P.GetHostId(3));
         }
 
         [Fact]
@@ -115,6 +139,8 @@ namespace REX.Tests
             Assert.False(A.NoSelection());
             Assert.True(A.Multiselection());
             Assert.Equal(new[] { "B", "A" }, A.GetExtensionsIdFromSelection());
+            List<long> NoHosts = null!;
+            Assert.Equal(new[] { "B", "A" }, A.GetExtensionsListIdFromSelection(ref NoHosts));
             Assert.Equal("B", A.GetExtensionIdFromSelection());
             long Host = -1;
             Assert.Equal("B", A.GetExtensionIdFromSelection(ref Host));

@@ -242,7 +242,7 @@ namespace REX.Common.Robot.Parameters
                         if (!Exts.Contains(Extensions[Index2]))
                         {
                             Exts.Add(Extensions[Index2]);
-                            HostElementsRet.Add(HostsRet[Index2]);
+                            HostElementsRet?.Add(HostsRet[Index2]);
                         }
                     }
                 }

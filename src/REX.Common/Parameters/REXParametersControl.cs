@@ -536,7 +536,7 @@ namespace REX.Common.Parameters
             }
             if (!ValidParameter(Element, REXParameter.ParameterType.Extensions))
             {
-                return base.SetHostId(Element, HostElement);
+                return base.SetHostId(HostElement, Element);
             }
             List<REXExtensionModule> TempModules = GetExtensions(Element);
             REXExtensionModule? Module = null;
@@ -680,8 +680,9 @@ namespace REX.Common.Parameters
                         Buffer.AddRange(TempBuffer);
                     }
                 }
+                return TempStrings.Length < 5;
             }
-            return true;
+            return false;
         }
 
         private bool LoadFromBuffer(ref List<char> Buffer, REXSystem.DataOperationType Operation, REXExtensionData.DataMode DataModeSet) {
@@ -950,7 +951,7 @@ namespace REX.Common.Parameters
                     TempModule.Name = TempData[0];
                     TempModule.Start = Convert.ToInt32(TempData[1]);
                     TempModule.Size = Convert.ToInt32(TempData[2]);
-                    TempModule.Id = Convert.ToInt32(TempData[3]);
+                    TempModule.Id = Convert.ToInt64(TempData[3]);
                     TempModules.Add(TempModule);
                 }
             }
