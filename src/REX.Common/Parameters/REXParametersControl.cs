@@ -878,9 +878,9 @@ namespace REX.Common.Parameters
             }
             var Parameters = GetValue(Element, REXParameter.ParameterType.Parameters);
             if (Parameters != null && Parameters != "") {
-                string[] paramss = Parameters.Split('.');
-                if (paramss != null && paramss.Length > 1) {
-                    Int32.TryParse(paramss[1], out VersionLoaded);
+                string[] Format = Parameters.Split('.');
+                if (Format != null && Format.Length > 1) {
+                    Int32.TryParse(Format[1], out VersionLoaded);
                 }
             }
             List<char>? Buffer = null;

@@ -37,10 +37,10 @@ namespace REX.AREXRobotMngr
 
         private XContainer? GetXElementFromPath(XContainer root, string path)
         {
-            var things = path.Split('.');
-            foreach (var path_element in things)
+            var names = path.Split('.');
+            foreach (var name in names)
             {
-                root = root.Element(path_element);
+                root = root.Element(name);
                 if (root == null)
                     return null;
             }

@@ -36,12 +36,12 @@ namespace REX.AREXRobotMngr
             {
                 Id = new string[] { "" };
             }
-            REX.Manager.Remover Modifier = new REX.Manager.Remover();
+            REX.Manager.Remover Remover = new REX.Manager.Remover();
             if (Id != null)
             {
-                Modifier.Modules = new List<string>(Id);
+                Remover.Modules = new List<string>(Id);
             }
-            return Modifier.Run(Context);
+            return Remover.Run(Context);
         }
     }
 }
