@@ -505,7 +505,7 @@ namespace REX.Common.Parameters
                 string Empty = "";
                 SetValue(Element, REXParameter.ParameterType.Extension, ref Empty);
                 SetValue(Element, REXParameter.ParameterType.Id, ref Empty);
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < REXParameter.MaxData; i++)
                 {
                     SetValueData(Element, ref Empty, i);
                 }
@@ -603,7 +603,7 @@ namespace REX.Common.Parameters
         private void GetBuffer(TElement Element, ref List<char> Buffer)
         {
             Buffer = new List<char>();
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < REXParameter.MaxBuffer; i++)
             {
                 string? Value = GetValueBuffer(Element, i);
                 if ((Value == null) || (Value == ""))
@@ -636,10 +636,10 @@ namespace REX.Common.Parameters
             {
                 TempStrings.Add(new String(TempBuffer));
             }
-            if (TempStrings.Count > 0 && TempStrings.Count < 10)
+            if (TempStrings.Count > 0 && TempStrings.Count < REXParameter.MaxBuffer)
             {
                 string TempString = "";
-                for (int i = 0; i < 10; i++)
+                for (int i = 0; i < REXParameter.MaxBuffer; i++)
                 {
                     TempString = "";
                     if (i < TempStrings.Count)
@@ -662,10 +662,10 @@ namespace REX.Common.Parameters
             string[] TempStrings = new string[0];
             if (OnInternalSaveToString(ref TempStrings, Operation, DataModeSet))
             {
-                if (TempStrings.Length != 0 && TempStrings.Length < 5)
+                if (TempStrings.Length != 0 && TempStrings.Length < REXParameter.MaxData)
                 {
                     string TempString = "";
-                    for (int i = 0; i < 5; i++)
+                    for (int i = 0; i < REXParameter.MaxData; i++)
                     {
                         TempString = "";
                         if (i < TempStrings.Length)
@@ -680,7 +680,7 @@ namespace REX.Common.Parameters
                         Buffer.AddRange(TempBuffer);
                     }
                 }
-                return TempStrings.Length < 5;
+                return TempStrings.Length < REXParameter.MaxData;
             }
             return false;
         }
