@@ -171,8 +171,7 @@ namespace REX.Common.Robot.Parameters
             if (!Initialize()) return "";
 
             String Extension = "";
-            Int64 Host = -1;
-            if (Host == -1) Host = Element;
+            Int64 Host = Element;
             if (Host == -1) return Extension;
 
             REXParameter.ParameterState State = this.State(Host, true);
@@ -261,8 +260,7 @@ namespace REX.Common.Robot.Parameters
 
             List<String> Exts = new List<String>();
             String Extension = "";
-            Int64 Host = -1;
-            if (Host == -1) Host = Element;
+            Int64 Host = Element;
             if (Host == -1) return null;
 
             for (byte Pass = 0; Pass < 2; Pass++)

@@ -610,8 +610,7 @@ namespace REX.Common.Parameters
                 {
                     break;
                 }
-                List<char> TempBuffer = new List<char>(Value);
-                Buffer.AddRange(TempBuffer);
+                Buffer.AddRange(Value);
             }
         }
 
@@ -676,8 +675,7 @@ namespace REX.Common.Parameters
                         {
                             break;
                         }
-                        List<char> TempBuffer = new List<char>(TempString);
-                        Buffer.AddRange(TempBuffer);
+                        Buffer.AddRange(TempString);
                     }
                 }
                 return TempStrings.Length < REXParameter.MaxData;
@@ -769,7 +767,7 @@ namespace REX.Common.Parameters
             {
                 return false;
             }
-            string Id = GetElementId(Element)!.ToString();
+            string Id = GetElementId(Element).ToString();
             SetValue(Element, REXParameter.ParameterType.Id, ref Id);
             return SetExtensions(Element, ref TempModules);
         }
@@ -842,7 +840,7 @@ namespace REX.Common.Parameters
                     return false;
                 }
             }
-            string Id = GetElementId(Element)!.ToString();
+            string Id = GetElementId(Element).ToString();
             SetValue(Element, REXParameter.ParameterType.Id, ref Id);
             string Data = REXSystem.ENG_DedicatedVersionName + "." + 5.ToString();
             SetValue(Element, REXParameter.ParameterType.Parameters, ref Data);

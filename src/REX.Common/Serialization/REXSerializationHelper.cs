@@ -93,8 +93,7 @@ namespace REX.Common
             List<char> base64List = new List<char>();
             for (int i = 0; i < FromString.Length; i++)
             {
-                List<char> temp = new List<char>(FromString[i]);
-                base64List.AddRange(temp);
+                base64List.AddRange(FromString[i]);
 
             }
             Base64Decoder base64Decoder = new Base64Decoder(base64List.ToArray());

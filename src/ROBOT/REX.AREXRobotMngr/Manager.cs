@@ -24,7 +24,7 @@ namespace REX.AREXRobotMngr
             {
                 RobotApplication Robot = (RobotApplication)Application;
                 RobotContext = new REXCommon.REXRobotContext();
-                REXContext Context = (REXContext)RobotContext.Get(REXCommon.REXVersionControl.ENG_DedicatedVersionName, REXCommon.REXVersionControl.ENG_DedicatedVersionName, Robot);
+                REXContext Context = RobotContext.Get(REXCommon.REXVersionControl.ENG_DedicatedVersionName, REXCommon.REXVersionControl.ENG_DedicatedVersionName, Robot);
                 REX.Manager.Manager RexManager = new REX.Manager.Manager();
                 return RexManager.Run(Context);
             }
@@ -54,7 +54,7 @@ namespace REX.AREXRobotMngr
             {
                 RobotApplication Robot = (RobotApplication)Application;
                 RobotContext = new REXCommon.REXRobotContext();
-                var Context = (REXContext)RobotContext.Get(REXCommon.REXVersionControl.ENG_DedicatedVersionName, REXCommon.REXVersionControl.ENG_DedicatedVersionName, Robot);
+                var Context = RobotContext.Get(REXCommon.REXVersionControl.ENG_DedicatedVersionName, REXCommon.REXVersionControl.ENG_DedicatedVersionName, Robot);
                 REX.Manager.Manager RexManager = new REX.Manager.Manager();
                 context = Context;
                 var result = RexManager.Extensions(Context);

@@ -23,7 +23,7 @@ namespace REX.AREXRobotMngr
         {
             RobotApplication Robot = (RobotApplication)Application;
             RobotContext = new REX.Common.REXRobotContext();
-            REXContext Context = (REXContext)RobotContext.Get(REX.Common.REXVersionControl.ENG_DedicatedVersionName, REX.Common.REXVersionControl.ENG_DedicatedVersionName, Robot);
+            REXContext Context = RobotContext.Get(REX.Common.REXVersionControl.ENG_DedicatedVersionName, REX.Common.REXVersionControl.ENG_DedicatedVersionName, Robot);
             string[]? Id = null;
             REX.Common.Robot.Parameters.REXParameters Parameters = new REX.Common.Robot.Parameters.REXParameters();
             if (Parameters.Exists(Robot))
